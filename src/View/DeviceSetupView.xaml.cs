@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using DeviceManager.Model;
+using DeviceManager.Interface;
+
+namespace DeviceManager.View
+{
+    public partial class DeviceSetupView : UserControl
+    {
+        public void SetSelectedDevice(LIST_DEVICEINFO selectedDeviceinfo)
+        {
+        }
+        public void SendMessage(string strIP, string strMessage, bool IsDone)
+        {
+        }
+
+        public void SettingInfo(LIST_DEVICEINFO deviceinfo)
+        {
+        }
+
+        public void UpdateSetupControl(LIST_DEVICEINFO deviceinfo)
+        {
+        }
+
+        public void DeviceSetup(LIST_DEVICEINFO deviceinfo)
+        {
+        }
+
+        public void SetDeviceAudio(LIST_DEVICEINFO deviceinfo)
+        {
+        }
+
+        public DeviceSetupView(MainWindow _mainWindow)
+        {
+            InitializeComponent();
+        }
+    }
+}
