@@ -203,7 +203,8 @@ namespace DeviceManager
             rTh.Start();
 
             // Channel numbers 1..32 for the recorder preview. UpdatePreviewAddr uses SelectedIndex
-            // (0..31), not the displayed number, when it builds the URL.
+            // (0..31), not the displayed number, when it builds the URL. The first channel starts
+            // selected.
             List<int> chList = new List<int>();
             for (int i = 1; i <= 32; i++)
             {
@@ -211,6 +212,7 @@ namespace DeviceManager
             }
 
             cb_PreviewCh.ItemsSource = chList;
+            cb_PreviewCh.SelectedIndex = 0;
 
             string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             tb_ProgramName.Text = string.Format("iDevice Manager - ({0})", version);
@@ -598,7 +600,7 @@ namespace DeviceManager
             else if (Deviceinfo.mDeviceData.vend[2] == 1)
             {
                 // The channel is appended as the zero-based SelectedIndex, e.g. channel "1" in the
-                // box gives ".../live/second0". With nothing selected this appends -1.
+                // box gives ".../live/second0".
                 strRtspUrl = string.Format("rtsp://{0}:{1}@{2}:{3}/live/second{4}", GetAccountID(Deviceinfo), GetAccountPass(Deviceinfo), Deviceinfo.IPADDR, Deviceinfo.RtspPort, cb_PreviewCh.SelectedIndex);
                 Sub_previewView.SetRtspAddr(strRtspUrl);
             } 

@@ -44,16 +44,7 @@ namespace DeviceManager.Model
             device.SWVer = deviceInfo.swver;
             device.HTTPPort = deviceInfo.http_port;
             device.nHttpType = deviceInfo.http_type;
-            if (deviceInfo.http_type == 0)
-            {
-                device.nHttpPort = deviceInfo.http_port;
-                device.HTTPTYPE = Define.HTTP_TYPE_HTTP;
-            }
-            else
-            {
-                device.nHttpsPort = deviceInfo.http_port;
-                device.HTTPTYPE = Define.HTTP_TYPE_HTTPS;
-            }
+            device.HTTPTYPE = deviceInfo.http_type == 0 ? Define.HTTP_TYPE_HTTP : Define.HTTP_TYPE_HTTPS;
             device.RtspPort = deviceInfo.rtsp_port;
 
             switch (device.mDeviceData.vend[2])
@@ -105,8 +96,6 @@ namespace DeviceManager.Model
                 if (device == null) return;
 
                 device.HTTPPort = deviceInfo.HTTPPort;
-                device.nHttpPort = deviceInfo.nHttpPort;
-                device.nHttpsPort = deviceInfo.nHttpsPort;
                 device.nHttpType = deviceInfo.nHttpType;
                 device.HTTPTYPE = deviceInfo.HTTPTYPE;
                 device.mDeviceData.vend[2] = deviceInfo.mDeviceData.vend[2];
