@@ -100,9 +100,10 @@ namespace DeviceManager.Interface
                             request.Headers.TryAddWithoutValidation("Cookie", httpSender.strCookie);
                         }
 
-                        if (httpSender.httpConType == HTTP_CONTYPE.JSON)
+                        // A JSON request without a buffer goes with no body (a GET may carry none).
+                        if (httpSender.httpConType == HTTP_CONTYPE.JSON && httpSender.bySendBuffer != null)
                         {
-                            ByteArrayContent content = new ByteArrayContent(httpSender.bySendBuffer ?? new byte[0]);
+                            ByteArrayContent content = new ByteArrayContent(httpSender.bySendBuffer);
                             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                             request.Content = content;
                         }
