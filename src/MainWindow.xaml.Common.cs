@@ -722,9 +722,7 @@ namespace DeviceManager
                     JObject json_return_dbset = JObject.Parse(strResult);
                     if(json_return_dbset["file0"] == null)
                     {
-                        // "%s" is not a .NET format placeholder, so it appears literally in the
-                        // message and "file0" is never inserted.
-                        this.systemView.SendMessage(strIP, string.Format("Fail : There is no json data in the return.[%s]", "file0"), true);
+                        this.systemView.SendMessage(strIP, string.Format("Fail : There is no json data in the return.[{0}]", "file0"), true);
                         return;
                     }
 
