@@ -557,11 +557,11 @@ namespace DeviceManager.View
 
                 JToken messageJson = firstLevelJson["message"];
                 JToken statusJson = firstLevelJson["status"];
-                // A failed login is only logged here; the list row keeps "Updating firmware."
-                // because no status is set.
+                // A failed login is logged and ends the row with a login failure.
                 if ((messageJson == null) || (statusJson == null) || (messageJson.ToString().Equals("Success") == false) || (statusJson.ToObject<int>() != 200))
                 {
                     mainWindow.LogView(LOGLEVEL.ERROR, "IPSETUP", deviceInfo.IPADDR, "Login process failed for camera setup");
+                    SetStatus(deviceInfo.IPADDR, "FAIL : Login failed");
                     return;
                 }
 
