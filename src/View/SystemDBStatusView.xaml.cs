@@ -4,26 +4,89 @@ using System.Windows;
 using System.Windows.Controls;
 using DeviceManager.Model;
 using DeviceManager.Interface;
+using Newtonsoft.Json.Linq;
 
 namespace DeviceManager.View
 {
+    /// <summary>
+    /// Restores the system DB file chosen in SystemSetupView on each listed camera. Update sends
+    /// the login; CallHttpInfo chains the upload and the PUT, and each result comes back through
+    /// SystemSetupView.SendMessage.
+    /// </summary>
     public partial class SystemDBStatusView : Window
     {
+        private MainWindow mainWindow = null;
+        private List<LIST_DEVICEINFO> m_arrCheckedList = new List<LIST_DEVICEINFO>();
+        List<FwDeviceData> arrDBDeviceList = new List<FwDeviceData>();
+
         public void SetFwList(List<LIST_DEVICEINFO> list)
         {
+            foreach (LIST_DEVICEINFO lvi in list)
+            {
+                arrDBDeviceList.Add(new FwDeviceData() { DeviceIP = lvi.IPADDR, UpdateState = "preparing" });
+            }
+
+            m_arrCheckedList = list;
+            DBUpdateList.ItemsSource = arrDBDeviceList;
         }
 
+        /// <summary>
+        /// Only shows the file: the upload reads the file SystemSetupView holds, which is the same.
+        /// </summary>
         public void SetFwEtcInfo(string strfileFullName, string strfileName)
         {
+            tb_DBFile.Text = strfileFullName;
         }
 
         public void SendMessage(string strIP, string strMessage, bool IsDone)
         {
+            CommonStatusView.SetRowStatus(DBUpdateList, arrDBDeviceList, strIP, strMessage);
         }
 
         public SystemDBStatusView()
         {
             InitializeComponent();
+
+            mainWindow = (MainWindow)Application.Current.MainWindow;
+        }
+
+        private void Btn_DBUpdateBegin(object sender, RoutedEventArgs e)
+        {
+            // One pass per window, as in the firmware dialog.
+            btn_StartDBUpdate.IsEnabled = false;
+
+            TimeSpan time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0);
+
+            foreach (LIST_DEVICEINFO deviceInfo in m_arrCheckedList)
+            {
+                if (deviceInfo.mDeviceData.vend[2] != 0)
+                {
+                    SendMessage(deviceInfo.IPADDR, "The SystemDB restore is for cameras.", true);
+                    continue;
+                }
+
+                JObject login = new JObject
+                {
+                    { "userid", mainWindow.GetAccountID(deviceInfo)},
+                    { "passwd", mainWindow.GetAccountPass(deviceInfo)},
+                    { "timestamp", (long)time.TotalSeconds*1000},
+                };
+
+                JObject loginObject = new JObject
+                {
+                    { "login", login}
+                };
+
+                string strUri = string.Format("{0}://{1}:{2}", DeviceManager.Model.Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort);
+
+                SendMessage(deviceInfo.IPADDR, "Updating SystemDB.", false);
+                HttpConnector.HttpDeviceInfo(HTTP_GET_CGI.SET_SYSTEM_SETSYSTEMDATA_STEP1_LOGIN, strUri, "", mainWindow.GetAccountID(deviceInfo), mainWindow.GetAccountPass(deviceInfo), HTTP_TYPE.POST, loginObject.ToString(), "");
+            }
+        }
+
+        private void Btn_DBConfirm(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }
