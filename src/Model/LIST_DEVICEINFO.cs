@@ -17,7 +17,7 @@ namespace DeviceManager.Model
         private bool _Selected;
         private string _DEVICETYPE;
         private string _IPADDR;
-        private string _MACADDR;
+        private string _MACADDR = "";
         private string _Model;
         private string _SWVer;
         private string _HTTPTYPE;
