@@ -4,28 +4,65 @@ using System.Windows;
 using System.Windows.Controls;
 using DeviceManager.Model;
 using DeviceManager.Interface;
+using Newtonsoft.Json.Linq;
 
 namespace DeviceManager.View
 {
     public partial class TimeSettingView : UserControl
     {
+        private MainWindow mainWindow;
+
+        private LIST_DEVICEINFO m_selectedDeviceinfo = null;
+        // The edits of the last Set, applied by DeviceSetup over the freshly read data.
+        private JObject m_jsonEdit = null;
+
         public void SetSelectedDevice(LIST_DEVICEINFO selectedDeviceinfo)
         {
+            if (selectedDeviceinfo == null)
+            {
+                return;
+            }
+            // Another device's data must not be set on this one.
+            if (selectedDeviceinfo != m_selectedDeviceinfo)
+            {
+                Tb_TimeSync.Text = "";
+            }
+            m_selectedDeviceinfo = selectedDeviceinfo;
         }
         public void SendMessage(string strIP, string strMessage, bool IsDone)
         {
+            SettingRequest.AddStatus(lb_Status, strIP, strMessage);
         }
         public void SetControl(LIST_DEVICEINFO deviceinfo)
         {
+            SettingRequest.Show(Tb_TimeSync, deviceinfo.json_DeviceFromWebTimeSync);
         }
 
         public void DeviceSetup(LIST_DEVICEINFO deviceinfo)
         {
+            SettingRequest.Set(mainWindow, HTTP_GET_CGI.SET_TIMESYNC_STEP3_SET, deviceinfo, deviceinfo.json_DeviceFromWebTimeSync, m_jsonEdit);
         }
 
         public TimeSettingView(MainWindow _mainWindow)
         {
+            mainWindow = _mainWindow;
             InitializeComponent();
+        }
+
+        private void Btn_Get(object sender, RoutedEventArgs e)
+        {
+            SettingRequest.Login(mainWindow, HTTP_GET_CGI.SET_TIMESYNC_STEP1_LOGIN, m_selectedDeviceinfo);
+        }
+
+        private void Btn_Set(object sender, RoutedEventArgs e)
+        {
+            JObject jsonEdit = SettingRequest.ParseEdit(Tb_TimeSync);
+            if (jsonEdit == null)
+            {
+                return;
+            }
+            m_jsonEdit = jsonEdit;
+            SettingRequest.Login(mainWindow, HTTP_GET_CGI.SET_TIMESYNC_STEP1_LOGIN_FORSET, m_selectedDeviceinfo);
         }
     }
 }
