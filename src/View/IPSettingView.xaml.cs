@@ -63,6 +63,11 @@ namespace DeviceManager.View
 
         private void Btn_Set(object sender, RoutedEventArgs e)
         {
+            if (m_selectedDeviceinfo == null)
+            {
+                MessageBox.Show("No item selected.");
+                return;
+            }
             JObject jsonEdit = SettingRequest.ParseEdit(Tb_Network);
             if (jsonEdit == null)
             {

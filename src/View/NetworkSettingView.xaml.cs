@@ -80,6 +80,11 @@ namespace DeviceManager.View
         /// </summary>
         private void Btn_Set(object sender, RoutedEventArgs e)
         {
+            if (m_selectedDeviceinfo == null)
+            {
+                MessageBox.Show("No item selected.");
+                return;
+            }
             JObject jsonUpnp = SettingRequest.ParseEdit(Tb_Upnp);
             JObject jsonDdns = jsonUpnp == null ? null : SettingRequest.ParseEdit(Tb_Ddns);
             JObject jsonHttps = jsonDdns == null ? null : SettingRequest.ParseEdit(Tb_Https);
