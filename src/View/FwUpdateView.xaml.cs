@@ -32,11 +32,7 @@ namespace DeviceManager.View
 
         public void SetStatus(string strIP, string strResult)
         {
-            // FIRMUPDATE replies arrive on worker threads; the newest line goes on top.
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-            {
-                lb_Status.Items.Insert(0, string.Format("{0} : {1}", strIP, strResult));
-            }));
+            SettingRequest.AddStatus(lb_Status, strIP, strResult);
         }
 
         public FwUpdateView(MainWindow _mainWindow)

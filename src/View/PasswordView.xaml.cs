@@ -28,11 +28,7 @@ namespace DeviceManager.View
 
         public void SendMessage(string strIP, string strMessage, bool IsDone)
         {
-            // Replies arrive on worker threads; the newest line goes on top.
-            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-            {
-                lb_Status.Items.Insert(0, string.Format("{0} : {1}", strIP, strMessage));
-            }));
+            SettingRequest.AddStatus(lb_Status, strIP, strMessage);
         }
 
         public PasswordView(MainWindow _mainWindow)

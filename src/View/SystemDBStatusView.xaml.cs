@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DeviceManager.Model;
 using DeviceManager.Interface;
-using Newtonsoft.Json.Linq;
 
 namespace DeviceManager.View
 {
@@ -55,8 +54,6 @@ namespace DeviceManager.View
             // One pass per window, as in the firmware dialog.
             btn_StartDBUpdate.IsEnabled = false;
 
-            TimeSpan time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0);
-
             foreach (LIST_DEVICEINFO deviceInfo in m_arrCheckedList)
             {
                 if (deviceInfo.mDeviceData.vend[2] != 0)
@@ -65,22 +62,8 @@ namespace DeviceManager.View
                     continue;
                 }
 
-                JObject login = new JObject
-                {
-                    { "userid", mainWindow.GetAccountID(deviceInfo)},
-                    { "passwd", mainWindow.GetAccountPass(deviceInfo)},
-                    { "timestamp", (long)time.TotalSeconds*1000},
-                };
-
-                JObject loginObject = new JObject
-                {
-                    { "login", login}
-                };
-
-                string strUri = string.Format("{0}://{1}:{2}", DeviceManager.Model.Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort);
-
                 SendMessage(deviceInfo.IPADDR, "Updating SystemDB.", false);
-                HttpConnector.HttpDeviceInfo(HTTP_GET_CGI.SET_SYSTEM_SETSYSTEMDATA_STEP1_LOGIN, strUri, "", mainWindow.GetAccountID(deviceInfo), mainWindow.GetAccountPass(deviceInfo), HTTP_TYPE.POST, loginObject.ToString(), "");
+                SettingRequest.Login(mainWindow, HTTP_GET_CGI.SET_SYSTEM_SETSYSTEMDATA_STEP1_LOGIN, deviceInfo);
             }
         }
 
