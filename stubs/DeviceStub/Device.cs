@@ -410,7 +410,9 @@ namespace DeviceStub
                     m_nProgress = -1;
                     m_strToken = Guid.NewGuid().ToString("N");
                     m_expiresAt = DateTime.UtcNow.AddMinutes(10);
-                    m_strExpires = m_expiresAt.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    // Unix seconds: the program reads the reply with Newtonsoft, which would turn a date
+                    // text into a DateTime and send it back in another form.
+                    m_strExpires = new DateTimeOffset(m_expiresAt).ToUnixTimeSeconds().ToString();
                     return Json(new JsonObject { ["expires"] = m_strExpires, ["token"] = m_strToken });
                 case "POST /api/firmware/upload":
                     if (!TokenValid(request)) return Error(403, "invalid token");
