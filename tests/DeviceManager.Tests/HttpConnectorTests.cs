@@ -46,6 +46,8 @@ namespace DeviceManager.Tests
     {
         private const string ID = DeviceStubFixture.ID;
         private const string PASSWD = DeviceStubFixture.PASSWD;
+        // The login JSON as the views build it.
+        private const string LOGIN_BODY = "{\"login\":{\"userid\":\"" + ID + "\",\"passwd\":\"" + PASSWD + "\",\"timestamp\":1700000000000}}";
         private readonly int m_nPort;
 
         public HttpConnectorTests(DeviceStubFixture stub)
@@ -85,8 +87,7 @@ namespace DeviceManager.Tests
         /// </summary>
         private string Login(string strIP)
         {
-            string strBody = "{\"login\":{\"userid\":\"" + ID + "\",\"passwd\":\"" + PASSWD + "\",\"timestamp\":1700000000000}}";
-            JObject json = JObject.Parse(Run(Sender(strIP, "cgi-bin/" + HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_NETWORK_INFO_STEP1_LOGIN), HTTP_TYPE.POST, HTTP_AUTH.BASIC, null, strBody)));
+            JObject json = JObject.Parse(Run(Sender(strIP, "cgi-bin/" + HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_NETWORK_INFO_STEP1_LOGIN), HTTP_TYPE.POST, HTTP_AUTH.BASIC, null, LOGIN_BODY)));
             return "ISESSIONID=" + json["data"]["login"]["ISESSIONID"];
         }
 
@@ -104,6 +105,12 @@ namespace DeviceManager.Tests
             JObject json = JObject.Parse(Run(Sender(DeviceStubFixture.AIBOX, HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_ADBOX_PORT), HTTP_TYPE.GET, HTTP_AUTH.DIGEST)));
 
             Assert.Equal(m_nPort, (int)json["https"]);
+
+            // HttpDeviceInfo sends this way to every device: a camera's Basic challenge is
+            // answered too, and the login body goes again with the answer.
+            json = JObject.Parse(Run(Sender(DeviceStubFixture.CAMERA, "cgi-bin/" + HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_TIMESYNC_STEP1_LOGIN), HTTP_TYPE.POST, HTTP_AUTH.DIGEST, null, LOGIN_BODY)));
+
+            Assert.NotNull(json["data"]["login"]["ISESSIONID"]);
         }
 
         [Fact]
