@@ -374,6 +374,7 @@ namespace DeviceManager
         public void AddDeviceInfoCallBack(DEVICE_INFO deviceInfo)
         {
             this.mainWindowModel.AddDeviceList(deviceInfo);
+            UpdateDeviceInfo(this.mainWindowModel.GetDeviceInfo(deviceInfo.ip));
         }
 
 
@@ -584,6 +585,8 @@ namespace DeviceManager
 
             if (Deviceinfo.mDeviceData.vend[2] == 0)
             {
+                // Only a search reply gives a camera its RTSP port; others use RTSP's standard one.
+                if (Deviceinfo.RtspPort == 0) Deviceinfo.RtspPort = 554;
                 string strBrand = "";
                 // The "PRIVAZA" brand value selects the /gnz_media/second path. All other cameras
                 // use /live/second.

@@ -117,7 +117,6 @@ namespace DeviceManager.Interface
                         }
 
                         Application.Current.Dispatcher.BeginInvoke(new Action(() => mainWindow.AddDeviceInfoCallBack(deviceInfo)));
-                        PingTester.PingTestThread(deviceInfo.ip, mainWindow);
                     }
                 }
             }

@@ -209,7 +209,9 @@ namespace DeviceManager.Interface
 
         private static void Report(HTTP_GET_CGI type, string strURL, bool bResult, string strResult)
         {
-            string strHost = new Uri(strURL).Host;
+            // A row without an IP gives "http://:0", which is no Uri; its reply goes to host "".
+            Uri uri;
+            string strHost = Uri.TryCreate(strURL, UriKind.Absolute, out uri) ? uri.Host : "";
             if (bResult)
             {
                 mainWindow.CallHttpInfo(type, strHost, strResult);

@@ -1,3 +1,4 @@
+using System;
 using System.Net.NetworkInformation;
 using System.Threading;
 
@@ -22,8 +23,8 @@ namespace DeviceManager.Interface
                         bAlive = ping.Send(strIP, PING_TIMEOUT).Status == IPStatus.Success;
                     }
                 }
-                catch (PingException)
-                {
+                catch (Exception)
+                {   // PingException, or ArgumentException for an empty address: counts as failed.
                 }
                 mainWindow.PingResult(strIP, bAlive);
             });
