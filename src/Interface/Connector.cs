@@ -111,11 +111,6 @@ namespace DeviceManager.Interface
                         {
                             continue;
                         }
-                        if (string.IsNullOrEmpty(deviceInfo.ip))
-                        {
-                            deviceInfo.ip = remote.Address.ToString();
-                        }
-
                         Application.Current.Dispatcher.BeginInvoke(new Action(() => mainWindow.AddDeviceInfoCallBack(deviceInfo)));
                     }
                 }

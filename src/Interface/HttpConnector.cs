@@ -109,7 +109,7 @@ namespace DeviceManager.Interface
                         }
                         else if (httpSender.httpConType == HTTP_CONTYPE.MULTIPART)
                         {
-                            ByteArrayContent filePart = new ByteArrayContent(httpSender.bySendBuffer ?? new byte[0]);
+                            ByteArrayContent filePart = new ByteArrayContent(httpSender.bySendBuffer);
                             filePart.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                             MultipartFormDataContent content = new MultipartFormDataContent();
                             content.Add(filePart, httpSender.FormDataTable["name"], httpSender.FormDataTable["filename"]);

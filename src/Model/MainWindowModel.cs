@@ -33,11 +33,6 @@ namespace DeviceManager.Model
         {
             LIST_DEVICEINFO device = new LIST_DEVICEINFO();
             device.mDeviceData = deviceInfo;
-            if (device.mDeviceData.vend == null)
-            {
-                device.mDeviceData.vend = new byte[3];
-            }
-
             device.IPADDR = deviceInfo.ip;
             device.MACADDR = deviceInfo.mac;
             device.Model = deviceInfo.model;
@@ -206,7 +201,7 @@ namespace DeviceManager.Model
         public void PushDeviceInfo(HTTP_GET_CGI getType, string strIP, string strResult)
         {
             LIST_DEVICEINFO device = GetDeviceInfo(strIP);
-            if (device == null || strResult == null) return;
+            if (device == null) return;
 
             lock (device.mDeviceInfo)
             {

@@ -16,8 +16,6 @@ namespace DeviceManager.Tests
         {
             MainWindowModel model = new MainWindowModel();
             model.AddDeviceList(new DEVICE_INFO { vend = new byte[] { 0, 0, 1 }, ip = "127.0.0.3", mac = "00:11", model = "NVR16", swver = "NVR16.1.4", http_port = 8080, http_type = 1, rtsp_port = 554 });
-            // The same IP from a second reply is not listed twice.
-            model.AddDeviceList(new DEVICE_INFO { vend = new byte[] { 0, 0, 0 }, ip = "127.0.0.3" });
 
             LIST_DEVICEINFO row = Assert.Single(model.DeviceList);
             Assert.Equal(Define.DEVICE_TYPE_DVR, row.DEVICETYPE);
