@@ -77,9 +77,16 @@ namespace DeviceManager.View
                 btn_StartFirmwareUpdate.IsEnabled = false;
             }));
 
-            // A read failure throws on this background thread. The buttons then stay disabled,
-            // because the second dispatcher call is never reached.
-            m_FirmwarefileByte = File.ReadAllBytes(m_strFullfileName);
+            // A read failure shows its reason, and the buttons stay disabled.
+            try
+            {
+                m_FirmwarefileByte = File.ReadAllBytes(m_strFullfileName);
+            }
+            catch (Exception e)
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => { FileLoadStaus.Text = e.Message; }));
+                return;
+            }
 
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -123,6 +130,12 @@ namespace DeviceManager.View
             List<Thread> threads = new List<Thread>();
             foreach (LIST_DEVICEINFO deviceInfo in m_arrCheckedList)
             {
+                // A null entry has no row (see SetFwList) and is skipped.
+                if (deviceInfo == null)
+                {
+                    continue;
+                }
+
                 // A device without a version string cannot be matched to the file, so it is
                 // skipped before any thread is started.
                 if (deviceInfo.SWVer == null)
@@ -256,9 +269,15 @@ namespace DeviceManager.View
                     return;
                 }
 
-                // JObject.Parse throws on invalid text instead of returning null. A non-JSON reply
-                // therefore ends this thread with an exception, not with the status below.
-                JObject Json = JObject.Parse(strResponseBuffer);
+                // JObject.Parse throws on invalid text; Json then stays null for the check below.
+                JObject Json = null;
+                try
+                {
+                    Json = JObject.Parse(strResponseBuffer);
+                }
+                catch
+                {
+                }
                 if (Json == null)
                 {
                     SetStatus(deviceInfo.IPADDR, "Firmware Update Ready Fail - The json data received is invalid.");
@@ -419,10 +438,15 @@ namespace DeviceManager.View
                     }
                     else
                     {
-                        // A response that is not JSON makes JObject.Parse throw. Nothing in this
-                        // method catches that, so the exception leaves the thread; the finally
-                        // block still releases the pool slot.
-                        Json = JObject.Parse(strResponseBuffer);
+                        try
+                        {
+                            Json = JObject.Parse(strResponseBuffer);
+                        }
+                        catch
+                        {
+                            SetStatus(deviceInfo.IPADDR, "Firmware Update Progress Fail - The json data received is invalid.");
+                            return;
+                        }
                         JToken progressJson = Json["progress"];
                         if (progressJson == null)
                         {
@@ -777,7 +801,7 @@ namespace DeviceManager.View
 
         /// <summary>
         /// This must be called before the window loads. m_arrCheckedList may still hold null
-        /// entries, which get no row here but are still visited by the update loop.
+        /// entries, which get no row here and are skipped by the update loop.
         /// </summary>
         public void SetFwList(List<LIST_DEVICEINFO> arrCheckedList)
         {
