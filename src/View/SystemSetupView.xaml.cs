@@ -268,7 +268,15 @@ namespace DeviceManager.View
                     return;
                 }
 
-                JObject jsonRes = JObject.Parse(strExpireResp);
+                // JObject.Parse throws on invalid text; jsonRes then stays null for the check below.
+                JObject jsonRes = null;
+                try
+                {
+                    jsonRes = JObject.Parse(strExpireResp);
+                }
+                catch
+                {
+                }
                 if (null == jsonRes)
                 {
                     MessageBox.Show("SystemDB Down Ready Fail - The json data received is invalid.");
@@ -287,8 +295,8 @@ namespace DeviceManager.View
                 strUri = string.Format("{0}://{1}:{2}{3}", DeviceManager.Model.Define.GetHttpType(m_selectedDeviceinfo.nHttpType), m_selectedDeviceinfo.IPADDR, m_selectedDeviceinfo.HTTPPort, jsonToken);
 
                 // Step two fetches the raw database bytes from the path the device returned, using
-                // the same credentials and auth mode.
-                DeviceManager.Interface.HttpConnector.HttpInterfaceRun(new HttpSenderModel()
+                // the same credentials and auth mode. On failure the buffer holds the error text.
+                if (false == DeviceManager.Interface.HttpConnector.HttpInterfaceRun(new HttpSenderModel()
                 {
                     type = HTTP_GET_CGI.SET_ADBOX_SYSTEMDB_EXPORT_REQUEST,
                     strUri = strUri,
@@ -299,7 +307,11 @@ namespace DeviceManager.View
                     bySendBuffer = null,
                     httpConType = HTTP_CONTYPE.NON,
                     httpAuth = HTTP_AUTH.DIGEST
-                }, ref byResponseBuffer);
+                }, ref byResponseBuffer))
+                {
+                    MessageBox.Show(string.Format("SystemDB Download Fail! : {0}", System.Text.Encoding.UTF8.GetString(byResponseBuffer)));
+                    return;
+                }
 
 
 
