@@ -144,7 +144,7 @@ namespace DeviceManager
         /// <summary>
         /// Central handler for every HTTP reply, keyed by request type. Many cases check for
         /// {"message":"Success","status":200} and then store "data" on the device or chain the next
-        /// step. A reply from a device no longer in the list can reach null-dereferencing paths.
+        /// step. A reply from a device no longer in the list is dropped.
         /// </summary>
         public void CallHttpInfo(DeviceManager.Interface.HTTP_GET_CGI getType, string strIP, string strResult)
         {
@@ -159,6 +159,10 @@ namespace DeviceManager
                     // replies arrive.
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
                     LIST_DEVICEINFO deviceData = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceData == null)
+                    {
+                        return;
+                    }
                     UpdateDeviceInfo_SETUP_CAMERA_SYSTEM_INFO(deviceData);
                     this.systemInfoView.UpdateSystemInfo(deviceData);
                     deviceData.STATUS = "";
@@ -222,8 +226,8 @@ namespace DeviceManager
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_NETWORK_INFO_STEP1_LOGIN:
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_NETWORK_INFO_STEP1_LOGIN_FORSET:
                     // Step 1 of every session flow: on a good login, save ISESSIONID and fire the
-                    // step-2 requests for this flow with that session. Any exception in this block
-                    // is swallowed, so a malformed reply fails silently.
+                    // step-2 requests for this flow with that session. An exception in this block
+                    // is logged and goes to the flow's view as an error.
                     try
                     {
                         JObject json_return = JObject.Parse(strResult);
@@ -346,9 +350,10 @@ namespace DeviceManager
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        LogView(LOGLEVEL.ERROR, "SETUP", strIP, e.Message);
+                        CallHttpError(getType, strIP, e.Message);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_SETUP_STEP2_GETSETUP:
@@ -616,23 +621,24 @@ namespace DeviceManager
                                 LIST_DEVICEINFO deviceSetting = this.mainWindowModel.GetDeviceInfo(strIP);
                                 // When the HTTPS toggle succeeds, the scheme is stored here, so
                                 // later URLs for the device switch between http and https.
-                                deviceSetting.nHttpType = nSelect;
+                                if (deviceSetting != null)
+                                {
+                                    deviceSetting.nHttpType = nSelect;
 
-                                if(nSelect == 1)
-                                {
-                                    deviceSetting.HTTPTYPE = Define.HTTP_TYPE_HTTPS;
-                                }
-                                else
-                                {
-                                    deviceSetting.HTTPTYPE = Define.HTTP_TYPE_HTTP;
+                                    if(nSelect == 1)
+                                    {
+                                        deviceSetting.HTTPTYPE = Define.HTTP_TYPE_HTTPS;
+                                    }
+                                    else
+                                    {
+                                        deviceSetting.HTTPTYPE = Define.HTTP_TYPE_HTTP;
+                                    }
                                 }
                             }
                         }
                     }
 
-                    // The success line is logged at ERROR level with subject "SETUP", unlike the
-                    // INFO level used by other flows.
-                    LogView(LOGLEVEL.ERROR, "SETUP", strIP, strLogInfo);
+                    LogView(LOGLEVEL.INFO, "SETUP", strIP, strLogInfo);
                     networkSettingView.SendMessage(strIP, strLogInfo, true);
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_MOSTIONSENSOR_STEP2_GET_FORSET:
@@ -690,6 +696,10 @@ namespace DeviceManager
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_PASSWORD_DVR_SET:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
                     LIST_DEVICEINFO deviceChangePasswordData = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceChangePasswordData == null)
+                    {
+                        return;
+                    }
                     string strResultCode = "";
                     // return_code is parsed as hex; 0 means success. The device's stored password
                     // is then replaced with the attempted one, so later requests use it.
@@ -732,6 +742,11 @@ namespace DeviceManager
                     string strJson = "{\"path\":{\"filepath\":\"" + strFilePath + "\"}}";
 
                     LIST_DEVICEINFO deviceDBPath = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceDBPath == null)
+                    {
+                        this.systemView.SendMessage(strIP, "Fail : The device is no longer in the list.", true);
+                        return;
+                    }
                     string strURLDBPath = string.Format("{0}://{1}:{2}", Define.GetHttpType(deviceDBPath.nHttpType), deviceDBPath.IPADDR, deviceDBPath.HTTPPort);
                     // Step 3 of the restore reuses the session id saved at step 1. Its reply is
                     // handled by the STEP3_PUT case below.
@@ -804,6 +819,10 @@ namespace DeviceManager
                 case DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_SYSTEMINFO:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
                     LIST_DEVICEINFO deviceData5 = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceData5 == null)
+                    {
+                        return;
+                    }
                     // Both recorder info replies rerun the full updater. Fields present in the
                     // merged mDeviceInfo are refreshed each time.
                     UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceData5);
@@ -813,6 +832,10 @@ namespace DeviceManager
                 case DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_NETWORKINFO:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
                     LIST_DEVICEINFO deviceData6 = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceData6 == null)
+                    {
+                        return;
+                    }
                     UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceData6);
                     this.systemInfoView.UpdateSystemInfo(deviceData6);
                     deviceData6.STATUS = "";
