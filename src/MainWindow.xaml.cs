@@ -230,6 +230,9 @@ namespace DeviceManager
             {
                 Thread.Sleep(10);
 
+                // The URL is read before the stop check: a selection sets the stop flag before the
+                // URL, so a new URL read here is never stopped after it plays.
+                string strPlayUrl = strRtspUrl;
                 if (bPreviewStop)
                 {
                     VlcViewControl.SourceProvider.MediaPlayer.Pause();
@@ -239,13 +242,13 @@ namespace DeviceManager
 
                 // Play happens only when a URL is pending, preview is ON and the pop-out is not
                 // streaming. If these are not all true, the URL stays pending until they are.
-                if (!strRtspUrl.Equals("") && bPreview && !SubIsPreview)
+                if (!strPlayUrl.Equals("") && bPreview && !SubIsPreview)
                 {
-                    VlcViewControl.SourceProvider.MediaPlayer.Play(new Uri(strRtspUrl));
+                    VlcViewControl.SourceProvider.MediaPlayer.Play(new Uri(strPlayUrl));
                     // Remember what is playing before clearing the request so the pop-out can
-                    // reuse it.
-                    strCurRtspUrl = strRtspUrl;
-                    strRtspUrl = "";
+                    // reuse it. A URL set since the read stays pending.
+                    strCurRtspUrl = strPlayUrl;
+                    Interlocked.CompareExchange(ref strRtspUrl, "", strPlayUrl);
                 }
             }
         }
@@ -642,7 +645,16 @@ namespace DeviceManager
                     return;
                 }
 
-                JObject json_return = JObject.Parse(strResult);
+                JObject json_return;
+                try
+                {
+                    json_return = JObject.Parse(strResult);
+                }
+                catch
+                {
+                    // A reply that is no JSON sets no URL either.
+                    return;
+                }
 
                 if (json_return["https"] != null)
                 {
@@ -1136,10 +1148,11 @@ namespace DeviceManager
 
             mainWindowModel.ClearList();
 
+            System.IO.StreamReader file = null;
             try
             {
                 string line;
-                System.IO.StreamReader file = new System.IO.StreamReader(strfile, Encoding.Default);
+                file = new System.IO.StreamReader(strfile, Encoding.Default);
 
                 // Tab and comma both split fields, so a tab or comma inside an ID or password
                 // breaks the row.
@@ -1163,10 +1176,9 @@ namespace DeviceManager
                     }
                     if (words.Length >= 2)
                     {
-                        // nHttpType is still its default here because column 3 is parsed later.
-                        // The port therefore lands in whichever field that default selects.
+                        // Column 3, the type, picks the field: 0 (or none) http, otherwise https.
                         // HTTPPort is always set below.
-                        if (inforiginal.nHttpType != 0)
+                        if (words.Length < 3 || Convert.ToInt32(words[2]) == 0)
                         {
                             inforiginal.nHttpPort = Convert.ToInt32(words[1]);
                         }
@@ -1228,11 +1240,17 @@ namespace DeviceManager
                     // are skipped.
                     this.AddDeviceList(inforiginal);
                 }
-                file.Close();
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+            }
+            finally
+            {
+                if (file != null)
+                {
+                    file.Close();
+                }
             }
         }
 
