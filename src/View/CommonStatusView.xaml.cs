@@ -88,8 +88,7 @@ namespace DeviceManager.View
                 }
                 else
                 {
-                    string strUri = string.Format("{0}://{1}:{2}", Model.Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort);
-                    HttpConnector.HttpDeviceInfo(m_getType, strUri, "", mainWindow.GetAccountID(deviceInfo), mainWindow.GetAccountPass(deviceInfo), HTTP_TYPE.GET, "");
+                    HttpConnector.HttpDeviceInfo(m_getType, SettingRequest.GetURL(deviceInfo), "", mainWindow.GetAccountID(deviceInfo), mainWindow.GetAccountPass(deviceInfo), HTTP_TYPE.GET, "");
                 }
             }
         }

@@ -70,8 +70,7 @@ namespace DeviceManager.View
             // CallHttpInfo makes this the device's password when the device reports success.
             m_selectedDeviceinfo.strTryChangePassword = strNewPassword;
 
-            string strUri = string.Format("{0}://{1}:{2}", DeviceManager.Model.Define.GetHttpType(m_selectedDeviceinfo.nHttpType), m_selectedDeviceinfo.IPADDR, m_selectedDeviceinfo.HTTPPort);
-            HttpConnector.HttpDeviceInfo(getType, strUri, Uri.EscapeDataString(strNewPassword), mainWindow.GetAccountID(m_selectedDeviceinfo), mainWindow.GetAccountPass(m_selectedDeviceinfo), HTTP_TYPE.GET, "");
+            HttpConnector.HttpDeviceInfo(getType, SettingRequest.GetURL(m_selectedDeviceinfo), Uri.EscapeDataString(strNewPassword), mainWindow.GetAccountID(m_selectedDeviceinfo), mainWindow.GetAccountPass(m_selectedDeviceinfo), HTTP_TYPE.GET, "");
         }
     }
 }
