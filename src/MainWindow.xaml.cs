@@ -542,7 +542,7 @@ namespace DeviceManager
 
             // Type 2 (AI box) opens in the shell's default handler. Cameras and recorders are
             // launched with iexplore.exe under Program Files.
-            if (Deviceinfo.mDeviceData.vend[2] == 2)
+            if (Deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
             {
                 Process.Start(strPreviewAddr);
             }
@@ -572,7 +572,7 @@ namespace DeviceManager
             }
 
             // The channel selector applies only to recorders.
-            if (Deviceinfo.mDeviceData.vend[2] == 1)
+            if (Deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
             {
                 cb_PreviewCh.IsEnabled = true;
             }
@@ -586,7 +586,7 @@ namespace DeviceManager
             if (Deviceinfo.PING == null) return;
             if (!Deviceinfo.PING.ToLower().Contains("ok")) return;
 
-            if (Deviceinfo.mDeviceData.vend[2] == 0)
+            if (Deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {
                 // Only a search reply gives a camera its RTSP port; others use RTSP's standard one.
                 if (Deviceinfo.RtspPort == 0) Deviceinfo.RtspPort = 554;
@@ -603,14 +603,14 @@ namespace DeviceManager
                 }
                 Sub_previewView.SetRtspAddr(strRtspUrl);
             }
-            else if (Deviceinfo.mDeviceData.vend[2] == 1)
+            else if (Deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
             {
                 // The channel is appended as the zero-based SelectedIndex, e.g. channel "1" in the
                 // box gives ".../live/second0".
                 strRtspUrl = string.Format("rtsp://{0}:{1}@{2}:{3}/live/second{4}", GetAccountID(Deviceinfo), GetAccountPass(Deviceinfo), Deviceinfo.IPADDR, Deviceinfo.RtspPort, cb_PreviewCh.SelectedIndex);
                 Sub_previewView.SetRtspAddr(strRtspUrl);
             } 
-            else if (Deviceinfo.mDeviceData.vend[2] == 2)
+            else if (Deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
             {
                 // AI box port lookup is an HTTP round trip, so it runs off the UI thread.
                 Thread thread = new Thread(() => SetAiBoxRtspPort(Deviceinfo));
@@ -1036,19 +1036,19 @@ namespace DeviceManager
         {
             string strURL = string.Format("{0}://{1}:{2}", Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort);
 
-            if (deviceInfo.mDeviceData.vend[2] == 0)
+            if (deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {   // Camera
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.SETUP_SYSTEM_INFO, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.SETUP_VIDEO_INSTALL, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.SETUP_VIDEO_CODEC, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.SN, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
             }
-            else if (deviceInfo.mDeviceData.vend[2] == 1)
+            else if (deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
             {   // DVR/NVR
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_SYSTEMINFO, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_NETWORKINFO, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
             }
-            else if(deviceInfo.mDeviceData.vend[2] == 2)
+            else if(deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
             {   // AI BOX
                 HttpConnector.HttpDeviceInfo(DeviceManager.Interface.HTTP_GET_CGI.SETUP_SYSTEM_INFO, strURL, "", GetAccountID(deviceInfo), GetAccountPass(deviceInfo), DeviceManager.Interface.HTTP_TYPE.GET, "");
             }
@@ -1206,15 +1206,15 @@ namespace DeviceManager
                     {
                         // A type value outside 0..2 is stored as-is but leaves DEVICETYPE unset.
                         inforiginal.mDeviceData.vend[2] = (byte)Convert.ToInt32(words[3]);
-                        if (inforiginal.mDeviceData.vend[2] == 0)
+                        if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
                         {
                             inforiginal.DEVICETYPE = Define.DEVICE_TYPE_CAMERA;
                         }
-                        else if (inforiginal.mDeviceData.vend[2] == 1)
+                        else if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
                         {
                             inforiginal.DEVICETYPE = Define.DEVICE_TYPE_DVR;
                         }
-                        else if (inforiginal.mDeviceData.vend[2] == 2)
+                        else if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
                         {
                             inforiginal.DEVICETYPE = Define.DEVICE_TYPE_AIBOX;
                         }

@@ -44,9 +44,9 @@ namespace DeviceManager.Model
 
             switch (device.mDeviceData.vend[2])
             {
-                case 0: device.DEVICETYPE = Define.DEVICE_TYPE_CAMERA; break;
-                case 1: device.DEVICETYPE = Define.DEVICE_TYPE_DVR; break;
-                case 2: device.DEVICETYPE = Define.DEVICE_TYPE_AIBOX; break;
+                case (int)DEVICE_TYPE.CAMERA: device.DEVICETYPE = Define.DEVICE_TYPE_CAMERA; break;
+                case (int)DEVICE_TYPE.DVR: device.DEVICETYPE = Define.DEVICE_TYPE_DVR; break;
+                case (int)DEVICE_TYPE.ADBOX: device.DEVICETYPE = Define.DEVICE_TYPE_AIBOX; break;
             }
 
             AddDevice(device);

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using DeviceManager.Model;
+using DeviceManager.Interface;
 
 namespace DeviceManager.View
 {
@@ -62,11 +63,11 @@ namespace DeviceManager.View
             }
 
             deviceinfo.mDeviceData.vend[2] = (byte)cb_ItemType.SelectedIndex;
-            if (deviceinfo.mDeviceData.vend[2] == 0)
+            if (deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {
                 deviceinfo.DEVICETYPE = Define.DEVICE_TYPE_CAMERA;
             }
-            else if (deviceinfo.mDeviceData.vend[2] == 1)
+            else if (deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
             {
                 deviceinfo.DEVICETYPE = Define.DEVICE_TYPE_DVR;
             }

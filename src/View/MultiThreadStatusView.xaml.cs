@@ -147,7 +147,7 @@ namespace DeviceManager.View
                 // The value of vend[2] picks the update protocol. 0 and 1 both use the camera
                 // flow; 2 uses the AI box flow. Any other value is skipped, and its row stays at
                 // "preparing".
-                if (deviceInfo.mDeviceData.vend[2] == 0)
+                if (deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
                 {
                     string[] strSWVer = deviceInfo.SWVer.Split('.');
                     if (strSWVer.Length == 0)
@@ -172,7 +172,7 @@ namespace DeviceManager.View
                     thread_FwUpdate.Start();
                     threads.Add(thread_FwUpdate);
                 }
-                else if (deviceInfo.mDeviceData.vend[2] == 1)
+                else if (deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
                 {
                     string[] strSWVer = deviceInfo.SWVer.Split('.');
                     if (strSWVer.Length == 0)
@@ -192,7 +192,7 @@ namespace DeviceManager.View
                     thread_FwUpdate.Start();
                     threads.Add(thread_FwUpdate);
                 }
-                else if (deviceInfo.mDeviceData.vend[2] == 2) //Aibox
+                else if (deviceInfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX) //Aibox
                 {
                     string[] strSWVer = deviceInfo.SWVer.Split('.');
                     if (strSWVer.Length == 0)

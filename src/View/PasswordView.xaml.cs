@@ -53,11 +53,11 @@ namespace DeviceManager.View
             }
 
             HTTP_GET_CGI getType;
-            if (m_selectedDeviceinfo.mDeviceData.vend[2] == 0)
+            if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {
                 getType = HTTP_GET_CGI.SET_PASSWORD_CAMERA_SET;
             }
-            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == 1)
+            else if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
             {
                 getType = HTTP_GET_CGI.SET_PASSWORD_DVR_SET;
             }

@@ -56,7 +56,7 @@ namespace DeviceManager.View
 
             foreach (LIST_DEVICEINFO deviceInfo in m_arrCheckedList)
             {
-                if (deviceInfo.mDeviceData.vend[2] != 0)
+                if (deviceInfo.mDeviceData.vend[2] != (int)DEVICE_TYPE.CAMERA)
                 {
                     SendMessage(deviceInfo.IPADDR, "The SystemDB restore is for cameras.", true);
                     continue;

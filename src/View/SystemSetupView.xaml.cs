@@ -219,7 +219,7 @@ namespace DeviceManager.View
             // The branch depends on the device type in vend[2]. Type 0 uses a JSON login POST.
             // ADBOX uses a two-step export over Digest-auth GETs. Any other type gets nothing
             // after the confirmation.
-            if (m_selectedDeviceinfo.mDeviceData.vend[2] == 0)
+            if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {
                 JObject login = new JObject
                  {
