@@ -128,7 +128,7 @@ namespace DeviceManager
             {
                 // HTTPPort is replaced by the recorder's netserviceport. Later URLs for this
                 // device use it.
-                deviceinfo.HTTPPort = Int32.Parse(deviceinfo.mDeviceInfo["netserviceport"].ToString());
+                deviceinfo.HTTPPort = Int32.Parse(deviceinfo.mDeviceInfo["netserviceport"]);
             }
 
             if (deviceinfo.nHttpType == 0)
@@ -328,7 +328,7 @@ namespace DeviceManager
                                 csvDlg.Filter = "DB file (*.ndb)|*.ndb";
                                 csvDlg.FileName = strDBName;
 
-                                if ((bool)csvDlg.ShowDialog() == true)
+                                if (csvDlg.ShowDialog() == true)
                                 {
                                     File.WriteAllBytes(csvDlg.FileName, buffer);
                                 }
@@ -724,8 +724,7 @@ namespace DeviceManager
                     // reported as not connected.
                     if (strResultCode == null)
                     {
-                        string strStatus = string.Format("FAIL : Not Connected");
-                        this.changePasswordView.SendMessage(deviceChangePasswordData.IPADDR, strStatus, true);
+                        this.changePasswordView.SendMessage(deviceChangePasswordData.IPADDR, "FAIL : Not Connected", true);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_SYSTEM_SETSYSTEMDATA_STEP2_SET:

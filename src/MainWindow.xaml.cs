@@ -61,8 +61,6 @@ namespace DeviceManager
         /// </summary>
         private bool bPreviewStop = false;
 
-        int cnt = 0;
-
         /// <summary>
         /// Background polling thread that owns all Play/Stop calls on the embedded VLC player. See
         /// VlcViewThread.
@@ -531,10 +529,8 @@ namespace DeviceManager
         private void DeviceListView_MouseDoubleClick(Object sender, MouseButtonEventArgs e)
         {
             if (DeviceListView.SelectedIndex < 0) return;
-            ListView lv = (ListView)sender;
 
             Point p = e.GetPosition(this);
-            HitTestResult result = VisualTreeHelper.HitTest(this, p);
             if (p.X < 42 || p.Y < 415) return;
 
             LIST_DEVICEINFO Deviceinfo = (LIST_DEVICEINFO)DeviceListView.SelectedItems[0];
@@ -1100,7 +1096,7 @@ namespace DeviceManager
             csvDlg.Filter = "Device List File (*.csv) | *.csv; ";
             csvDlg.FileName = strNowFileName;
 
-            if ((bool)csvDlg.ShowDialog() == true)
+            if (csvDlg.ShowDialog() == true)
             {
                 using (StreamWriter writer = new StreamWriter(csvDlg.FileName))
                 {
@@ -1125,13 +1121,9 @@ namespace DeviceManager
             txtDlg.FileName = "*.csv";
             txtDlg.Filter = "Device List File (*.csv) | *.csv; ";
 
-            var result = txtDlg.ShowDialog();
-            if (result == true)
+            if (txtDlg.ShowDialog() == true)
             {
-                var fullFileName = txtDlg.FileName;
-                var fileName = txtDlg.SafeFileName;
-
-                this.m_strDeviceCsvFileName = System.IO.Path.GetFullPath(fullFileName);
+                this.m_strDeviceCsvFileName = System.IO.Path.GetFullPath(txtDlg.FileName);
                 LoadList(this.m_strDeviceCsvFileName);
             }
         }
@@ -1165,8 +1157,7 @@ namespace DeviceManager
 
                     if (i == 1) continue;
 
-                    string strp = line;
-                    string[] words = strp.Split(delimiterChars);
+                    string[] words = line.Split(delimiterChars);
 
                     LIST_DEVICEINFO inforiginal = new LIST_DEVICEINFO();
 

@@ -540,7 +540,7 @@ namespace DeviceManager.View
                 // sub-second parts are dropped: 1.7e9 s becomes 1.7e12, always a whole multiple of
                 // 1000.
                 TimeSpan span = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0));
-                string timestamp = Convert.ToString((long)span.TotalSeconds * 1000); //milliseconds
+                long timestamp = (long)span.TotalSeconds * 1000; //milliseconds
 
                 /***********************************LOGIN*/
                 JObject firstLevelJson = new JObject();
@@ -548,7 +548,7 @@ namespace DeviceManager.View
                 JObject secondLevelJson = new JObject();
                 secondLevelJson.Add("userid", mainWindow.GetAccountID(deviceInfo));
                 secondLevelJson.Add("passwd", mainWindow.GetAccountPass(deviceInfo));
-                secondLevelJson.Add("timestamp", long.Parse(timestamp));
+                secondLevelJson.Add("timestamp", timestamp);
                 firstLevelJson.Add("login", secondLevelJson);
                 string strResponseBuffer = "";
                 string strUrl = string.Format("{0}://{1}:{2}/cgi-bin/{3}", Model.Define.GetHttpType(deviceInfo.nHttpType), deviceInfo.IPADDR, deviceInfo.HTTPPort, HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_NETWORK_INFO_STEP1_LOGIN));

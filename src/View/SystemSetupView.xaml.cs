@@ -488,8 +488,7 @@ namespace DeviceManager.View
                     // connected.
                     if (resultCode == null)
                     {
-                        string sending = string.Format("FAIL : Not Connected");
-                        m_commonStatusView.SetStatus(deviceinfo.IPADDR, sending, true);
+                        m_commonStatusView.SetStatus(deviceinfo.IPADDR, "FAIL : Not Connected", true);
                     }
                 }
                 else if ( getType == HTTP_GET_CGI.SET_CAMERA_FACTORYDEFAOUT || getType == HTTP_GET_CGI.SET_CAMERA_FACTORYDEFAOUT_Multi)
@@ -515,8 +514,7 @@ namespace DeviceManager.View
                     }
                     if (resultCode == null)
                     {
-                        string sending = string.Format("FAIL : Not Connected");
-                        m_commonStatusView.SetStatus(deviceinfo.IPADDR, sending, true);
+                        m_commonStatusView.SetStatus(deviceinfo.IPADDR, "FAIL : Not Connected", true);
                     }
                 }
 
@@ -543,8 +541,7 @@ namespace DeviceManager.View
                 }
                 if (resultCode == null)
                 {
-                    string sending = string.Format("FAIL : Not Connected");
-                    m_commonStatusView.SetStatus(deviceinfo.IPADDR, sending, true);
+                    m_commonStatusView.SetStatus(deviceinfo.IPADDR, "FAIL : Not Connected", true);
                 }
                 
             }));
