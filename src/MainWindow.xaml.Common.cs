@@ -184,34 +184,34 @@ namespace DeviceManager
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_CAMERA_REBOOTING:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData2 = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData2 != null)
+                    LIST_DEVICEINFO deviceReboot = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceReboot != null)
                     {
-                        this.systemView.SettingInfo(getType, deviceData2);
+                        this.systemView.SettingInfo(getType, deviceReboot);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_CAMERA_REBOOTING_Multi:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData2Multi = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData2Multi != null)
+                    LIST_DEVICEINFO deviceRebootMulti = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceRebootMulti != null)
                     {
-                        this.systemView.SettingInfo(getType, deviceData2Multi);
+                        this.systemView.SettingInfo(getType, deviceRebootMulti);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_CAMERA_FACTORYDEFAOUT:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData3 = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData3 != null)
+                    LIST_DEVICEINFO deviceFactoryDefault = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceFactoryDefault != null)
                     {
-                        this.systemView.SettingInfo(getType, deviceData3);
+                        this.systemView.SettingInfo(getType, deviceFactoryDefault);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_CAMERA_FACTORYDEFAOUT_Multi:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData3Multi = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData3Multi != null)
+                    LIST_DEVICEINFO deviceFactoryDefaultMulti = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceFactoryDefaultMulti != null)
                     {
-                        this.systemView.SettingInfo(getType, deviceData3Multi);
+                        this.systemView.SettingInfo(getType, deviceFactoryDefaultMulti);
                     }
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.SET_SETUP_STEP1_LOGIN:
@@ -324,13 +324,13 @@ namespace DeviceManager
                                     return;
                                 }
 
-                                SaveFileDialog csvDlg = new SaveFileDialog();
-                                csvDlg.Filter = "DB file (*.ndb)|*.ndb";
-                                csvDlg.FileName = strDBName;
+                                SaveFileDialog dbDlg = new SaveFileDialog();
+                                dbDlg.Filter = "DB file (*.ndb)|*.ndb";
+                                dbDlg.FileName = strDBName;
 
-                                if (csvDlg.ShowDialog() == true)
+                                if (dbDlg.ShowDialog() == true)
                                 {
-                                    File.WriteAllBytes(csvDlg.FileName, buffer);
+                                    File.WriteAllBytes(dbDlg.FileName, buffer);
                                 }
                             }
                             else if (DeviceManager.Interface.HTTP_GET_CGI.SET_SYSTEM_SETSYSTEMDATA_STEP1_LOGIN == getType)
@@ -817,27 +817,27 @@ namespace DeviceManager
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_SYSTEMINFO:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData5 = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData5 == null)
+                    LIST_DEVICEINFO deviceNvrSystem = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceNvrSystem == null)
                     {
                         return;
                     }
                     // Both recorder info replies rerun the full updater. Fields present in the
                     // merged mDeviceInfo are refreshed each time.
-                    UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceData5);
-                    this.systemInfoView.UpdateSystemInfo(deviceData5);
-                    deviceData5.STATUS = "";
+                    UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceNvrSystem);
+                    this.systemInfoView.UpdateSystemInfo(deviceNvrSystem);
+                    deviceNvrSystem.STATUS = "";
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.GET_NVR_NETWORKINFO:
                     this.mainWindowModel.PushDeviceInfo(getType, strIP, strResult);
-                    LIST_DEVICEINFO deviceData6 = this.mainWindowModel.GetDeviceInfo(strIP);
-                    if (deviceData6 == null)
+                    LIST_DEVICEINFO deviceNvrNetwork = this.mainWindowModel.GetDeviceInfo(strIP);
+                    if (deviceNvrNetwork == null)
                     {
                         return;
                     }
-                    UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceData6);
-                    this.systemInfoView.UpdateSystemInfo(deviceData6);
-                    deviceData6.STATUS = "";
+                    UpdateDeviceInfo_SETUP_DVR_SYSTEM_INFO(deviceNvrNetwork);
+                    this.systemInfoView.UpdateSystemInfo(deviceNvrNetwork);
+                    deviceNvrNetwork.STATUS = "";
                     break;
                 case DeviceManager.Interface.HTTP_GET_CGI.FIRMUPDATE:
                     this.fwUpdateView.SetStatus(strIP, strResult);

@@ -65,7 +65,7 @@ namespace DeviceManager
         /// Background polling thread that owns all Play/Stop calls on the embedded VLC player. See
         /// VlcViewThread.
         /// </summary>
-        private Thread rTh;
+        private Thread vlcThread;
 
         /// <summary>
         /// The device last picked in the list. It is null until the first selection, and every
@@ -182,7 +182,7 @@ namespace DeviceManager
             // The player must exist before the VLC thread starts and before any Play/Stop call on
             // MediaPlayer.
             VlcViewControl.SourceProvider.CreatePlayer(vlcLibDirectory);
-            VlcViewControl.SourceProvider.MediaPlayer.Playing += doAction;
+            VlcViewControl.SourceProvider.MediaPlayer.Playing += MediaPlayer_Playing;
             
             // Set NIC Information
             mainWindowModel.SetNicList(connector.GetNicList());
@@ -197,8 +197,8 @@ namespace DeviceManager
             rb_DeviceLoadType_Local.IsChecked = true;
 
             // Started after CreatePlayer so MediaPlayer is non-null on the first loop pass.
-            rTh = new Thread(VlcViewThread);
-            rTh.Start();
+            vlcThread = new Thread(VlcViewThread);
+            vlcThread.Start();
 
             // Channel numbers 1..32 for the recorder preview. UpdatePreviewAddr uses SelectedIndex
             // (0..31), not the displayed number, when it builds the URL. The first channel starts
@@ -379,7 +379,7 @@ namespace DeviceManager
         }
 
 
-        private static void doAction(object sender, EventArgs e)
+        private static void MediaPlayer_Playing(object sender, EventArgs e)
         {
         }
 
@@ -1159,11 +1159,11 @@ namespace DeviceManager
 
                     string[] words = line.Split(delimiterChars);
 
-                    LIST_DEVICEINFO inforiginal = new LIST_DEVICEINFO();
+                    LIST_DEVICEINFO deviceinfo = new LIST_DEVICEINFO();
 
                     if (words.Length >= 1)
                     {
-                        inforiginal.IPADDR = words[0];
+                        deviceinfo.IPADDR = words[0];
                     }
                     if (words.Length >= 2)
                     {
@@ -1171,65 +1171,65 @@ namespace DeviceManager
                         // HTTPPort is always set below.
                         if (words.Length < 3 || Convert.ToInt32(words[2]) == 0)
                         {
-                            inforiginal.nHttpPort = Convert.ToInt32(words[1]);
+                            deviceinfo.nHttpPort = Convert.ToInt32(words[1]);
                         }
                         else
                         {
-                            inforiginal.nHttpsPort = Convert.ToInt32(words[1]);
+                            deviceinfo.nHttpsPort = Convert.ToInt32(words[1]);
                         }
 
-                        inforiginal.HTTPPort = Convert.ToInt32(words[1]);
+                        deviceinfo.HTTPPort = Convert.ToInt32(words[1]);
                     }
                     if (words.Length >= 3)
                     {
-                        inforiginal.nHttpType = Convert.ToInt32(words[2]);
+                        deviceinfo.nHttpType = Convert.ToInt32(words[2]);
 
-                        if (inforiginal.nHttpType == 0)
+                        if (deviceinfo.nHttpType == 0)
                         {
-                            inforiginal.HTTPTYPE = Define.HTTP_TYPE_HTTP;
+                            deviceinfo.HTTPTYPE = Define.HTTP_TYPE_HTTP;
                         }
                         else
                         {
-                            inforiginal.HTTPTYPE = Define.HTTP_TYPE_HTTPS;
+                            deviceinfo.HTTPTYPE = Define.HTTP_TYPE_HTTPS;
                         }
                     }
                     if (words.Length >= 4)
                     {
                         // A type value outside 0..2 is stored as-is but leaves DEVICETYPE unset.
-                        inforiginal.mDeviceData.vend[2] = (byte)Convert.ToInt32(words[3]);
-                        if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
+                        deviceinfo.mDeviceData.vend[2] = (byte)Convert.ToInt32(words[3]);
+                        if (deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
                         {
-                            inforiginal.DEVICETYPE = Define.DEVICE_TYPE_CAMERA;
+                            deviceinfo.DEVICETYPE = Define.DEVICE_TYPE_CAMERA;
                         }
-                        else if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
+                        else if (deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.DVR)
                         {
-                            inforiginal.DEVICETYPE = Define.DEVICE_TYPE_DVR;
+                            deviceinfo.DEVICETYPE = Define.DEVICE_TYPE_DVR;
                         }
-                        else if (inforiginal.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
+                        else if (deviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
                         {
-                            inforiginal.DEVICETYPE = Define.DEVICE_TYPE_AIBOX;
+                            deviceinfo.DEVICETYPE = Define.DEVICE_TYPE_AIBOX;
                         }
 
                     }
                     if (words.Length >= 5)
                     {
-                        inforiginal.ID = words[4];
+                        deviceinfo.ID = words[4];
                     }
                     if (words.Length >= 6)
                     {
-                        inforiginal.strPasswd = words[5];
+                        deviceinfo.strPasswd = words[5];
 
-                        if (!string.IsNullOrEmpty(inforiginal.strPasswd))
+                        if (!string.IsNullOrEmpty(deviceinfo.strPasswd))
                         {
                             // The grid shows a mask, while the real password stays in strPasswd
                             // for requests and saving.
-                            inforiginal.PASSWORD = "****";
+                            deviceinfo.PASSWORD = "****";
                         }
                     }
 
                     // Rows repeating an IP already in the list trigger a "Same IP exists" box and
                     // are skipped.
-                    this.AddDeviceList(inforiginal);
+                    this.AddDeviceList(deviceinfo);
                 }
             }
             catch (Exception e)

@@ -295,7 +295,7 @@ namespace DeviceManager.View
                 }
 
                 int nFirmwarefileLength = m_FirmwarefileByte.Length;
-                int nRetryFirmwareSend = nFirmwarefileLength;
+                int nRemainFirmwareSend = nFirmwarefileLength;
 
                 int nFirmwarefilePos = 0;
 
@@ -305,12 +305,11 @@ namespace DeviceManager.View
                 // The 1 MiB buffer is refilled in place for every full-size chunk. That works only
                 // because each send finishes before the next copy.
                 byte[] byPacket = new byte[nMaxPacketSize];
-                // This counter holds the bytes still to send, not a retry count. Any failed chunk
-                // stops the loop, and no chunk is resent. An empty file sends no chunk at all and
-                // goes straight to the run request.
-                while (nRetryFirmwareSend > 0)
+                // Any failed chunk stops the loop, and no chunk is resent. An empty file sends no
+                // chunk at all and goes straight to the run request.
+                while (nRemainFirmwareSend > 0)
                 {
-                    if (nRetryFirmwareSend > nMaxPacketSize)
+                    if (nRemainFirmwareSend > nMaxPacketSize)
                     {
                         nPacketSize = nMaxPacketSize;
                     }
@@ -319,8 +318,8 @@ namespace DeviceManager.View
                         // The last chunk gets a buffer of exactly the remaining size because the
                         // whole array is sent as the body. Reusing the 1 MiB buffer would send
                         // stale bytes after the real data.
-                        byPacket = new byte[nRetryFirmwareSend];
-                        nPacketSize = nRetryFirmwareSend;
+                        byPacket = new byte[nRemainFirmwareSend];
+                        nPacketSize = nRemainFirmwareSend;
                     }
 
                     Buffer.BlockCopy(m_FirmwarefileByte, nFirmwarefilePos, byPacket, 0, nPacketSize);
@@ -368,7 +367,7 @@ namespace DeviceManager.View
                         break;
                     }
                     nFirmwarefilePos += nPacketSize;
-                    nRetryFirmwareSend -= nPacketSize;
+                    nRemainFirmwareSend -= nPacketSize;
                 }
 
                 if (retval == false)

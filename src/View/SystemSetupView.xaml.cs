@@ -121,16 +121,16 @@ namespace DeviceManager.View
             }
 
             list.Add(m_selectedDeviceinfo);
-            string rebootingOption;
+            string networkOption;
             string SettingOption;
 
 
             // The two checkboxes become the strings "true" or "false". IsChecked is nullable, and
             // comparing with true maps both unchecked and indeterminate to "false".
-            rebootingOption = "false";
+            networkOption = "false";
             if (cb_FactotyDefault_RetsetNetSet.IsChecked == true)
             {
-                rebootingOption = "true";
+                networkOption = "true";
             }
 
             SettingOption = "false";
@@ -145,7 +145,7 @@ namespace DeviceManager.View
 
             // The options must be set before the device list is handed over and the dialog is
             // shown.
-            commonStatusView.AIBoxFactiryDefaultOption(rebootingOption, SettingOption);
+            commonStatusView.AIBoxFactiryDefaultOption(networkOption, SettingOption);
 
             commonStatusView.SetDeviceList(list);
             commonStatusView.ShowDialog();
@@ -169,13 +169,13 @@ namespace DeviceManager.View
             }
           
 
-            string rebootingOption;
+            string networkOption;
             string SettingOption;
 
-            rebootingOption = "false";
+            networkOption = "false";
             if (cb_FactotyDefault_RetsetNetSet.IsChecked == true)
             {
-                rebootingOption = "true";
+                networkOption = "true";
             }
 
             SettingOption = "false";
@@ -187,7 +187,7 @@ namespace DeviceManager.View
             CommonStatusView commonStatusView = new CommonStatusView(HTTP_GET_CGI.SET_CAMERA_FACTORYDEFAOUT_Multi, mainWindow);
             m_commonStatusView = commonStatusView;
             
-            commonStatusView.AIBoxFactiryDefaultOption(rebootingOption, SettingOption);
+            commonStatusView.AIBoxFactiryDefaultOption(networkOption, SettingOption);
                         
             commonStatusView.SetDeviceList(list);
             commonStatusView.ShowDialog();
@@ -242,7 +242,7 @@ namespace DeviceManager.View
             else if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
             {
 
-                string strExpireResp = "";
+                string strExportResp = "";
                 string strUri;
 
                 strUri = string.Format("{0}://{1}:{2}/{3}", DeviceManager.Model.Define.GetHttpType(m_selectedDeviceinfo.nHttpType), m_selectedDeviceinfo.IPADDR, m_selectedDeviceinfo.HTTPPort, DeviceManager.Interface.HttpConnector.GetHttpProtocol(HTTP_GET_CGI.SET_ADBOX_SYSTEMDB_EXPORT_REQUEST));
@@ -262,7 +262,7 @@ namespace DeviceManager.View
 
                 // Step one asks the box to prepare an export. On success the reply is JSON whose
                 // "url" field names the path to fetch in step two.
-                if (false == DeviceManager.Interface.HttpConnector.HttpInterfaceRun(httpSender, ref strExpireResp))
+                if (false == DeviceManager.Interface.HttpConnector.HttpInterfaceRun(httpSender, ref strExportResp))
                 {
                     MessageBox.Show("SystemDB Down Ready Fail!");
                     return;
@@ -272,7 +272,7 @@ namespace DeviceManager.View
                 JObject jsonRes = null;
                 try
                 {
-                    jsonRes = JObject.Parse(strExpireResp);
+                    jsonRes = JObject.Parse(strExportResp);
                 }
                 catch
                 {
