@@ -20,7 +20,8 @@ namespace DeviceManager.View
         }
 
         /// <summary>
-        /// Step 1 of a flow: the login JSON, as SystemSetupView builds it.
+        /// Step 1 of a flow: the login JSON, with the time in milliseconds since the Unix epoch,
+        /// truncated to whole seconds.
         /// </summary>
         public static void Login(MainWindow mainWindow, HTTP_GET_CGI type, LIST_DEVICEINFO deviceinfo)
         {

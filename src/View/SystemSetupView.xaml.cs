@@ -211,33 +211,14 @@ namespace DeviceManager.View
             }
             list.Add(m_selectedDeviceinfo);
 
-            // Milliseconds since the Unix epoch, truncated to whole seconds. The cast binds before
-            // the multiply, so 1700000000.7 s becomes 1700000000000, which always ends in three
-            // zeros.
-            TimeSpan time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0);
-
             // The branch depends on the device type in vend[2]. Type 0 uses a JSON login POST.
             // ADBOX uses a two-step export over Digest-auth GETs. Any other type gets nothing
             // after the confirmation.
             if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.CAMERA)
             {
-                JObject login = new JObject
-                 {
-                        { "userid", mainWindow.GetAccountID(m_selectedDeviceinfo)},
-                        { "passwd", mainWindow.GetAccountPass(m_selectedDeviceinfo)},
-                        { "timestamp", (long)time.TotalSeconds*1000},                       
-                    };
-
-                JObject loginObject = new JObject
-                    {
-                        { "login", login}
-                    };
-
-                string strUri = string.Format("{0}://{1}:{2}", DeviceManager.Model.Define.GetHttpType(m_selectedDeviceinfo.nHttpType), m_selectedDeviceinfo.IPADDR, m_selectedDeviceinfo.HTTPPort);
-                
-                // This only posts the login step to the base URI. No file is saved here for type
-                // 0.
-                HttpConnector.HttpDeviceInfo(HTTP_GET_CGI.SET_SYSTEM_GETSYSTEMDATA_STEP1_LOGIN, strUri, "", mainWindow.GetAccountID(m_selectedDeviceinfo), mainWindow.GetAccountPass(m_selectedDeviceinfo), HTTP_TYPE.POST, loginObject.ToString(), "");
+                // This only posts the login step. CallHttpInfo then fetches the file and offers
+                // the save dialog.
+                SettingRequest.Login(mainWindow, HTTP_GET_CGI.SET_SYSTEM_GETSYSTEMDATA_STEP1_LOGIN, m_selectedDeviceinfo);
             }
             else if (m_selectedDeviceinfo.mDeviceData.vend[2] == (int)DEVICE_TYPE.ADBOX)
             {
